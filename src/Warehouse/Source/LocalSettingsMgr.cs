@@ -611,22 +611,32 @@ namespace Warehouse.Source
         }
         private static void TryRecoverFromXmlError()
         {
+            // a getter that fails while the old settings are read keeps its default
+            if (xmlSetts != null)
+                return;
+
             xmlSetts = new XmlSettings();
-
-            // get old settings into memory
-            xmlSetts.ReadFromXml();
-
-            CreateDefaultXML();
-
-            LoadFromXML();
-            xmlSetts.FlushIntoXml();
-            SaveToXML();
             try
             {
-                SaveLocalXmlToExtended();
+                // get old settings into memory
+                xmlSetts.ReadFromXml();
+
+                CreateDefaultXML();
+
+                LoadFromXML();
+                xmlSetts.FlushIntoXml();
+                SaveToXML();
+                try
+                {
+                    SaveLocalXmlToExtended();
+                }
+                catch
+                { }
             }
-            catch
-            { }
+            finally
+            {
+                xmlSetts = null;
+            }
         }
         private static void ReadKnownSettings()
         {
