@@ -22,7 +22,7 @@ namespace Android.App
         public LaunchMode LaunchMode { get; set; }
     }
 
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
+    public enum Result { Canceled = 0, Ok = -1 }
 
     public class Activity : Context
     {
@@ -180,20 +180,19 @@ namespace Android.Content
 
     public class DialogClickEventArgs : EventArgs
     {
-        public int Which { get; }
-        public DialogClickEventArgs(int which) { Which = which; }
+        public DialogClickEventArgs(int which) { }
     }
 }
 
 namespace Android.Content.PM
 {
-    public enum LaunchMode { Multiple, SingleTop, SingleTask, SingleInstance }
+    public enum LaunchMode { Multiple, SingleTop }
 
     public enum Permission { Denied = -1, Granted = 0 }
 
     public enum PackageInfoFlags { Activities = 1 }
 
-    public enum PackageInstallMode { FullInstall = 1, InheritExisting = 2 }
+    public enum PackageInstallMode { FullInstall = 1 }
 
     public class ApplicationInfo
     {

@@ -43,7 +43,7 @@ namespace Android.OS
 
 namespace Android.Util
 {
-    public enum LogPriority { Verbose = 2, Debug, Info, Warn, Error, Assert }
+    public enum LogPriority { Info = 4 }
 
     public static class Log
     {

@@ -92,7 +92,7 @@ namespace Android.Graphics
 
     public class PorterDuff
     {
-        public enum Mode { Clear, Src, Dst, SrcOver, DstOver, SrcIn, DstIn, SrcOut, DstOut, SrcAtop, DstAtop, Xor, Darken, Lighten, Multiply, Screen }
+        public enum Mode { SrcAtop = 9 }
     }
 
     public class ColorFilter { }
