@@ -149,7 +149,7 @@ namespace AndroidUpdater
                     lblStatusText.Text = "Неуспешно свързване.";
 
                 });
-                SetButtonsEnabledState(true);
+                RunOnUiThread(() => SetButtonsEnabledState(true));
                 return;
 
             }
@@ -161,7 +161,7 @@ namespace AndroidUpdater
                 lblStatusText.Text = "Успешно свързване.";
 
             });
-            SetButtonsEnabledState(true);
+            RunOnUiThread(() => SetButtonsEnabledState(true));
             ftp.TryChangeDir("/");
             string dir = "";
             dir = Path.Combine(dir, "update");
@@ -207,7 +207,7 @@ namespace AndroidUpdater
             catch (Exception)
             {
                 Env.ShowMessage(this, "Нещо се обърка при свалянето на " + fn);
-                SetButtonsEnabledState(true);
+                RunOnUiThread(() => SetButtonsEnabledState(true));
                 return;
             }
 
@@ -231,7 +231,7 @@ namespace AndroidUpdater
             catch (Exception)
             {
                 Env.ShowMessage(this, "Нещо се обърка при свалянето на " + fn);
-                SetButtonsEnabledState(true);
+                RunOnUiThread(() => SetButtonsEnabledState(true));
                 return;
             }
 

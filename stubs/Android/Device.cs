@@ -188,6 +188,13 @@ namespace Android.StandIn
                 Post(action);
         }
 
+        // as on Android, a view changed off the UI thread throws (and a thread that fails ends the app)
+        internal void CheckUiThread()
+        {
+            if (Thread.CurrentThread != uiThread)
+                throw new InvalidOperationException("Only the original thread that created a view hierarchy can touch its views.");
+        }
+
         void Invoke(Action action)
         {
             Post(action);

@@ -13,7 +13,8 @@ namespace Android.Views
     {
         public int Id { get; internal set; }
         internal string IdName;
-        public bool Enabled { get; set; } = true;
+        bool enabled = true;
+        public bool Enabled { get => enabled; set { Device.Current.CheckUiThread(); enabled = value; } }
         public Drawable Background { get; } = new Drawable();
         public event EventHandler Click;
 
@@ -36,7 +37,8 @@ namespace Android.Widget
 {
     public class TextView : Android.Views.View
     {
-        public string Text { get; set; } = "";
+        string text = "";
+        public string Text { get => text; set { Device.Current.CheckUiThread(); text = value; } }
         protected override string Shows => " \"" + Text + "\"";
     }
 

@@ -753,6 +753,7 @@ namespace Warehouse.Source
                 {
                 }
 
+                rootNode = xmlDoc.DocumentElement;
                 return;
             }
 
@@ -775,6 +776,7 @@ namespace Warehouse.Source
             {
                 var s = ex.Message;
                 CreateDefaultXML();
+                rootNode = xmlDoc.DocumentElement;
 
                 return;
             }
