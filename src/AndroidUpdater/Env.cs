@@ -1,19 +1,6 @@
 using System;
-
-using Android.OS;
-using Android.Util;
 using Warehouse.Source;
-using Android.Widget;
 using Android.Content;
-using Android.Graphics;
-using Warehouse.Helpers;
-using Android.Views;
-using Android.Database.Sqlite;
-using Java.Util;
-using Android.Views.InputMethods;
-using Android.App;
-using Android.Runtime;
-using SimpleFTPClient;
 
 namespace AndroidUpdater
 {

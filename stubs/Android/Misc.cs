@@ -1,6 +1,5 @@
 // Stand-in for the Android OS: bundles, storage, build version, log, URIs, Java's File and Class, manifest
 // permissions, system resources and settings, as Xamarin binds them, with only the members that the app calls.
-// A namespace that the app only imports gets one empty placeholder type.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,11 +104,6 @@ namespace Android
     }
 }
 
-namespace Android.Database.Sqlite
-{
-    public class SQLiteOpenHelper { } // placeholder: imported, nothing called
-}
-
 namespace Java.IO
 {
     public class File
@@ -129,9 +123,4 @@ namespace Java.Lang
 
         internal Class(Type type) { Type = type; }
     }
-}
-
-namespace Java.Util
-{
-    public class UUID { } // placeholder: imported, nothing called
 }

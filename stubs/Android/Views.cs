@@ -28,11 +28,6 @@ namespace Android.Views
     }
 }
 
-namespace Android.Views.InputMethods
-{
-    public class InputMethodManager { } // placeholder: imported, nothing called
-}
-
 namespace Android.Widget
 {
     public class TextView : Android.Views.View

@@ -1,17 +1,3 @@
-using Android.Util;
-using Warehouse.Source;
-using Android.Widget;
-using Android.Content;
-using Android.Graphics;
-using Warehouse.Helpers;
-using Android.Views;
-using Android.Database.Sqlite;
-using Java.Util;
-using Android.Views.InputMethods;
-using Android.App;
-using SimpleFTPClient;
-using Android.OS;
-
 namespace Warehouse.Source
 {
     class XmlSettings
