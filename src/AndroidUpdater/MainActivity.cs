@@ -13,8 +13,6 @@ using AndroidUpdater.Helpers;
 using Warehouse.Source;
 using Android.Util;
 using Android.Runtime;
-using Java.IO;
-using Android.Net;
 
 namespace AndroidUpdater
 {

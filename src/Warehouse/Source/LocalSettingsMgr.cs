@@ -7,7 +7,6 @@ using System.IO;
 // ANDROID:
 
 using Android.App;
-using Android.OS;
 using Android.Content;
 
 namespace Warehouse.Source
