@@ -17,7 +17,7 @@ namespace Warehouse.Source
     /// </summary>
     public class LocalSettingsMgr
     {
-        #region Static Variabbles
+        #region Static Variables
 
         private static string xmlFileName = "Warehouse.xml";
         private static string xmlFileNameExternal = "Warehouse_sklad.xml";
@@ -1026,7 +1026,7 @@ namespace Warehouse.Source
                 TryRecoverFromXmlError();
             }
         }
-        public static bool GetWareupgprsChecked()
+        public static bool GetWakeupgprsChecked()
         {
             string tmp = string.Empty;
             try
@@ -1278,7 +1278,7 @@ namespace Warehouse.Source
                     SetDevice(5, dev5);
                     xmlDoc.Save(xmlFileName);
                     File.Delete(pubFullFile);
-                    #endregion // read existing special settingsfd
+                    #endregion // read existing special settings
                 }
 
                 // just save the new version of it

@@ -29,7 +29,7 @@ namespace Warehouse.Source
         private string _tcpPort;
         private string _tcpTextToSend;
 
-        private bool _wakeUpGpsChecked;
+        private bool _wakeUpGprsChecked;
 
 
 
@@ -59,7 +59,7 @@ namespace Warehouse.Source
             _tcpPort = LocalSettingsMgr.GetTcpPort();
             _tcpServer = LocalSettingsMgr.GetTcpServer();
             _tcpTextToSend = LocalSettingsMgr.GetTcpTextToSend();
-            _wakeUpGpsChecked = LocalSettingsMgr.GetWareupgprsChecked();
+            _wakeUpGprsChecked = LocalSettingsMgr.GetWakeupgprsChecked();
 
         }
 
@@ -88,7 +88,7 @@ namespace Warehouse.Source
             LocalSettingsMgr.SetTcpPort(_tcpPort);
             LocalSettingsMgr.SetTcpServer(_tcpServer);
             LocalSettingsMgr.SetTcpToSend(_tcpTextToSend);
-            LocalSettingsMgr.SetWakeupgprsChecked(_wakeUpGpsChecked);
+            LocalSettingsMgr.SetWakeupgprsChecked(_wakeUpGprsChecked);
         }
     }
 }
