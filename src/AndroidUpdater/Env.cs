@@ -36,14 +36,14 @@ namespace AndroidUpdater
                     builder.SetIcon(Android.Resource.Drawable.IcDialogAlert);
                     builder.SetCancelable(true);
 
-                    builder.SetPositiveButton("Затвори", AskDummmy_Cancel);
+                    builder.SetPositiveButton("Затвори", AskDummy_Cancel);
 
                     builder.Show();
                 }
             });
         }
 
-        private static void AskDummmy_Cancel(object sender, DialogClickEventArgs e)
+        private static void AskDummy_Cancel(object sender, DialogClickEventArgs e)
         {
         }
     }

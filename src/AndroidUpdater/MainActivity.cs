@@ -44,9 +44,9 @@ namespace AndroidUpdater
             InstallDirectory = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
 
 
-            //Android 6.0+ devices permision
+            //Android 6.0+ devices permission
 
-            EnsureWriteExternalPermision();
+            EnsureWriteExternalPermission();
 
             LocalSettingsMgr.Init(this);
 
@@ -69,7 +69,7 @@ namespace AndroidUpdater
             txtVersion.Text = "версия " + versionName;
 
 
-            Test2020();
+            EnsureInstallPermissions();
 
         }
 
@@ -116,14 +116,14 @@ namespace AndroidUpdater
                 builder.SetIcon(Android.Resource.Drawable.IcDialogAlert);
                 builder.SetCancelable(true);
 
-                builder.SetPositiveButton(GetText(Resource.String.answerYes), AskBeforeImport_Yes);
-                builder.SetNegativeButton(GetText(Resource.String.answerNo), AskBeforeImport_No);
+                builder.SetPositiveButton(GetText(Resource.String.answerYes), AskBeforeUpdate_Yes);
+                builder.SetNegativeButton(GetText(Resource.String.answerNo), AskBeforeUpdate_No);
                 builder.Show();
             }
 
         }
 
-        private void AskBeforeImport_Yes(object sender, DialogClickEventArgs e)
+        private void AskBeforeUpdate_Yes(object sender, DialogClickEventArgs e)
         {
             var t = new Thread(new ThreadStart(DoDownloadUpdate));
             t.Start();
@@ -179,7 +179,7 @@ namespace AndroidUpdater
                         builder.SetIcon(Android.Resource.Drawable.IcDialogAlert);
                         builder.SetCancelable(true);
 
-                        builder.SetPositiveButton(GetText(Resource.String.answerYes), AskBeforeImport_No);
+                        builder.SetPositiveButton(GetText(Resource.String.answerYes), AskBeforeUpdate_No);
                         builder.Show();
                     }
                 });
@@ -295,7 +295,7 @@ namespace AndroidUpdater
 
 
 
-        private void AskBeforeImport_No(object sender, DialogClickEventArgs e)
+        private void AskBeforeUpdate_No(object sender, DialogClickEventArgs e)
         {
         }
 
@@ -331,7 +331,7 @@ namespace AndroidUpdater
 
         }
 
-        private void EnsureWriteExternalPermision()
+        private void EnsureWriteExternalPermission()
         {
             if (PackageManager.CheckPermission(Android.Manifest.Permission.WriteExternalStorage, PackageName) != Android.Content.PM.Permission.Granted)
             {
@@ -372,7 +372,7 @@ namespace AndroidUpdater
 
         }
 
-        private void Test2020()
+        private void EnsureInstallPermissions()
         {
 
             if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
