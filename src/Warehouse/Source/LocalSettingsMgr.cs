@@ -218,7 +218,7 @@ namespace Warehouse.Source
             try
             {
                 string adrNodeName = string.Format("port{0}", index);
-                retVal = rootNode["Printer"][adrNodeName].InnerText.ToString();
+                retVal = rootNode["Printer"][adrNodeName].InnerText;
             }
             catch
             {
@@ -245,7 +245,7 @@ namespace Warehouse.Source
             string retVal = string.Empty;
             try
             {
-                retVal = rootNode["Printer"]["port2"].InnerText.ToString();
+                retVal = rootNode["Printer"]["port2"].InnerText;
             }
             catch
             {
@@ -741,9 +741,8 @@ namespace Warehouse.Source
             {
                 xmlDoc.Load(xmlFileName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var s = ex.Message;
                 try
                 {
                     CreateDefaultXML();
@@ -771,9 +770,8 @@ namespace Warehouse.Source
             {
                 xmlDoc.Load(xmlFileName);
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                var s = ex.Message;
                 CreateDefaultXML();
                 rootNode = xmlDoc.DocumentElement;
 
@@ -925,7 +923,7 @@ namespace Warehouse.Source
                 if (tmp.Length < 1)
                     return 0;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
@@ -1035,7 +1033,7 @@ namespace Warehouse.Source
                 if (tmp.Length < 1)
                     return false;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
