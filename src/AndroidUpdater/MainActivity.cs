@@ -147,7 +147,6 @@ namespace AndroidUpdater
                     lblStatusText.Text = "Неуспешно свързване.";
 
                 });
-                RunOnUiThread(() => SetButtonsEnabledState(true));
                 return;
 
             }
@@ -159,11 +158,8 @@ namespace AndroidUpdater
                 lblStatusText.Text = "Успешно свързване.";
 
             });
-            RunOnUiThread(() => SetButtonsEnabledState(true));
             ftp.TryChangeDir("/");
-            string dir = "";
-            dir = Path.Combine(dir, "update");
-            dir = Path.Combine(dir, "wh5");
+            string dir = Path.Combine("update", "wh5");
             ftp.TryChangeDir(dir);
 
             string fn = PackName + ".apk";
@@ -188,8 +184,7 @@ namespace AndroidUpdater
                 return;
             }
             var path = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads);
-            string filePath = path.ToString();
-            filePath = Path.Combine(filePath, fn);
+            string filePath = Path.Combine(path.ToString(), fn);
 
 
             try
@@ -211,7 +206,6 @@ namespace AndroidUpdater
 
             double perc = 0;
             long ftpBytesTotalKB = ftp.BytesTotal / 1024;
-            var fileSizeKB = ftp.FileSize / 1024;
             try
             {
                 while (ftp.DoDownload() > 0)
@@ -256,10 +250,9 @@ namespace AndroidUpdater
             addApkToInstallSession(apkUri.ToString(), session);
 
             // Create an install status receiver.
-            Android.Content.Context context = this;
-            Intent intent = new Intent(context, this.Class);
+            Intent intent = new Intent(this, this.Class);
             intent.SetAction(PACKAGE_INSTALLED_ACTION);
-            PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, intent, 0);
+            PendingIntent pendingIntent = PendingIntent.GetActivity(this, 0, intent, 0);
             IntentSender statusReceiver = pendingIntent.IntentSender;
             // Commit the session (this actually installs it.)
             session.Commit(statusReceiver);
@@ -272,7 +265,7 @@ namespace AndroidUpdater
             {
                 using (System.IO.Stream fis = new FileStream(filePath, System.IO.FileMode.Open,
                                       System.IO.FileAccess.Read))
-                using (System.IO.Stream packageInSession = (System.IO.Stream)session.OpenWrite("package", 0, -1))
+                using (System.IO.Stream packageInSession = session.OpenWrite("package", 0, -1))
                 {
                     fis.CopyTo(packageInSession);
                 }
@@ -303,7 +296,6 @@ namespace AndroidUpdater
         {
             try
             {
-                Android.Net.Uri selectedUri = Android.Net.Uri.Parse(location);
                 Android.Content.Intent intent = new Android.Content.Intent(Intent.ActionView);
 
                 intent.SetDataAndType(Android.Net.Uri.FromFile(new Java.IO.File(location)), @"application/vnd.android.package-archive");
@@ -375,7 +367,7 @@ namespace AndroidUpdater
         private void EnsureInstallPermissions()
         {
 
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 Android.Net.Uri packageURI = Android.Net.Uri.Parse(string.Format("package:{0}", ApplicationInfo.PackageName));
                 if (!PackageManager.CanRequestPackageInstalls())

@@ -29,7 +29,7 @@ namespace Android.OS
         }
     }
 
-    public enum BuildVersionCodes { Q = 29 }
+    public enum BuildVersionCodes { O = 26, Q = 29 }
 
     public static class Build
     {
