@@ -1024,7 +1024,7 @@ namespace Warehouse.Source
                 TryRecoverFromXmlError();
             }
         }
-        public static bool GetWakeupgprsChecked()
+        public static bool GetWareupgprsChecked()
         {
             string tmp = string.Empty;
             try

@@ -59,7 +59,7 @@ namespace Warehouse.Source
             _tcpPort = LocalSettingsMgr.GetTcpPort();
             _tcpServer = LocalSettingsMgr.GetTcpServer();
             _tcpTextToSend = LocalSettingsMgr.GetTcpTextToSend();
-            _wakeUpGprsChecked = LocalSettingsMgr.GetWakeupgprsChecked();
+            _wakeUpGprsChecked = LocalSettingsMgr.GetWareupgprsChecked();
 
         }
 
